@@ -148,9 +148,9 @@ namespace WPF_Tren {
 
         //Changing filling rect levels
         void FillingLevelChange(int amountLevel, int currentLevel) {
-            // This uses integer division. With 160 / 7 = 22, iteration 7 of 7 gives a height of
-            // 159, not 165. amountLevel must not be 0.
-            FillingRect.Height = 160 / amountLevel * currentLevel + 5;
+            // Multiplying before the integer division makes the last iteration give 165.
+            // amountLevel must not be 0.
+            FillingRect.Height = 160 * currentLevel / amountLevel + 5;
         }
 
         //The event versus timer's tick
@@ -719,6 +719,11 @@ namespace WPF_Tren {
                 }
                 else {
                     tarir = new Tarirovka();
+                    //Taking the sensors already ticked
+                    CheckBox_DUT1_Checked(null, null);
+                    CheckBox_DUT2_Checked(null, null);
+                    CheckBox_DUT3_Checked(null, null);
+                    CheckBox_DUT4_Checked(null, null);
 
                     //User data entry
                     tarir.pause = Int32.Parse(pauseBox.Text);
@@ -732,6 +737,11 @@ namespace WPF_Tren {
                     //Starting portion according to user's date
                     director.dose = tarir.DoseCalculation(tarir.size, tarir.portionSum);
 
+                    // The pour baselines are reset, as between portions, so an earlier pour's
+                    // final volume is not subtracted from the first delta.
+                    director.pouringDelta = 0;
+                    director.pouring = 0;
+                    director.prevPouring = 0;
                     StartPortion(director.dose, Convert.ToByte(adresBox.Text));
 
                     director.conf = State.Configuration.START;
@@ -846,9 +856,8 @@ namespace WPF_Tren {
 
         //Events versus checkboxes for choosing the track for the current tarirovka
         private void CheckBox_DUT1_Checked(object sender, RoutedEventArgs e) {
-            // Checkbox changes made before a taring starts are ignored. A new Tarirovka does not
-            // take the current checkbox states, so sensors must be ticked after Start for them to
-            // be saved.
+            // Before a taring starts there is no Tarirovka; startTaringButton_Click takes the
+            // current checkbox states when it creates one.
             if(tarir == null)
                 return;
             if(CheckBox_DUT1.IsChecked == true)
