@@ -7,6 +7,7 @@ using System.IO.Ports;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.IO;
+using System.Globalization;
 
 namespace WPF_Tren {
     /// <summary>
@@ -297,6 +298,9 @@ namespace WPF_Tren {
                             director.pouringDelta = 0;
                             director.pouring = 0;
                             director.prevPouring = 0;
+                            // The sensors-off frame is sent now, because StartPortion replaces the
+                            // pending command.
+                            SendMes(sendering.TakeMessage());
                             StartPortion(director.dose, Convert.ToByte(adresBox.Text));
                         }
                     }
@@ -337,8 +341,9 @@ namespace WPF_Tren {
                 else {
                     //Tarir state into counters
                     taringTextBox.Text = director.pouring.ToString("f2");
-                    //All pouring sum counter      
-                    tarir.portionSum += director.pouringDelta;
+                    //All pouring sum counter: pouringDelta is only fresh while START
+                    if(director.conf == State.Configuration.START)
+                        tarir.portionSum += director.pouringDelta;
                     taringSumTextBox.Text = tarir.portionSum.ToString("f2");
                 }
             }
@@ -391,10 +396,12 @@ namespace WPF_Tren {
             //Creating serial data
             byte[] array = new byte[7];
 
+            //The dose is sent in hundredths of a litre
+            litres = Math.Round(litres, 2);
             //whole part of float number
             int whole = Convert.ToInt32(Math.Truncate(litres));
             //fractional part of float number
-            int fractional = (int)((litres - Math.Truncate(litres)) * 100);
+            int fractional = (int)Math.Round((litres - Math.Truncate(litres)) * 100);
 
             // Frame layout: address, command code, then the total frame length in bytes, then
             // payload, then CRC.
@@ -584,7 +591,7 @@ namespace WPF_Tren {
             if(doseTextBox.Text == string.Empty) {
                 MessageBox.Show("Ошибка");
             }
-            else doseTextBox.Text += (".");
+            else doseTextBox.Text += CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
         }
 
         private void ButtonC_Click(object sender, RoutedEventArgs e) {
@@ -603,6 +610,10 @@ namespace WPF_Tren {
         private void connectButton_Click(object sender, RoutedEventArgs e) {
             if(!port.IsOpen) {
                 //Port init
+                if(PortComboBox.SelectedItem == null) {
+                    MessageBox.Show("Не удалось выполнить подключение");
+                    return;
+                }
                 port.PortName = PortComboBox.SelectedItem.ToString();
                 port.BaudRate = int.Parse(SpeedComboBox.Text);
                 //Trying to open serialport
@@ -615,6 +626,13 @@ namespace WPF_Tren {
                     timer.Start();
                 }
                 catch(InvalidOperationException) {
+                    MessageBox.Show("Не удалось выполнить подключение");
+                }
+                //The port is busy or missing
+                catch(UnauthorizedAccessException) {
+                    MessageBox.Show("Не удалось выполнить подключение");
+                }
+                catch(IOException) {
                     MessageBox.Show("Не удалось выполнить подключение");
                 }
 
@@ -642,7 +660,7 @@ namespace WPF_Tren {
                 MessageBox.Show("Отсутствует соединение");
             }
             else
-            if(doseTextBox.Text == string.Empty) {
+            if(!Double.TryParse(doseTextBox.Text, out double doseValue) || doseValue < 0) {
                 MessageBox.Show("Введите порцию");
             }
             else {
@@ -704,7 +722,7 @@ namespace WPF_Tren {
             if(!port.IsOpen) {
                 MessageBox.Show("Отсутствует соединение");
             }
-            else if(pauseBox.Text == string.Empty || portionBox.Text == string.Empty || sizeBox.Text == string.Empty) {
+            else if(!Int32.TryParse(pauseBox.Text, out _) || !Double.TryParse(portionBox.Text, out double portionValue) || portionValue <= 0 || !Int32.TryParse(sizeBox.Text, out _)) {
                 MessageBox.Show("Введите данные для тарировки");
             }
             else {
@@ -819,7 +837,18 @@ namespace WPF_Tren {
                         string path = this.driverTextBox.Text + "_" + this.companyTextBox.Text + 
                                             "_" + this.workerTextBox.Text + "_ДУТ" + j.ToString() + ".txt";
 
-                        StreamWriter sw = new StreamWriter(path);
+                        StreamWriter sw;
+                        try {
+                            sw = new StreamWriter(path);
+                        }
+                        catch(IOException) {
+                            MessageBox.Show("Не удалось сохранить файл " + path);
+                            return;
+                        }
+                        catch(UnauthorizedAccessException) {
+                            MessageBox.Show("Не удалось сохранить файл " + path);
+                            return;
+                        }
                         
                         for(int k = 0; k < tarir.tableDuts.Count; k++) {
                             switch(i) {
