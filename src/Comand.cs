@@ -15,7 +15,6 @@ namespace WPF_Tren
         {
             // The stored message is the caller's array itself, so later changes to arr are seen by
             // TakeMessage.
-            mesage = new byte[dimens];
             mesage = arr;
         }
 

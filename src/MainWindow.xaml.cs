@@ -116,7 +116,7 @@ namespace WPF_Tren {
                 int whole = answer[7];
                 whole <<= 8;
                 whole |= answer[8];
-                director.pouring = Convert.ToDouble(whole);
+                director.pouring = whole;
 
                 // Byte 9 holds hundredths of a litre. With whole bytes 0x00, 0x0C and fraction 25,
                 // pouring reads 12.25.
@@ -376,12 +376,9 @@ namespace WPF_Tren {
 
         //Message sending
         private void SendMes(byte[] mes) {
-            byte[] send_mes = new byte[mes.Length];
-            for(int i = 0; i < mes.Length; i++)
-                send_mes[i] = mes[i];
             //Trying to write in serial port
             try {
-                port.Write(send_mes, 0, mes.Length);
+                port.Write(mes, 0, mes.Length);
             }
             catch(InvalidOperationException) {
                 MessageBox.Show("Не удалось отправить сообщение");

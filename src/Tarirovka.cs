@@ -109,10 +109,10 @@ namespace WPF_Tren
         {
             // Every step pours portion except the last, which gets only what remains. For example,
             // with dimens 10, portion 3 and sum 9, the step returns 1.
-            if (Convert.ToDouble(dimens) - sum >= this.portion)
+            if (dimens - sum >= this.portion)
                 return this.portion;
             else
-                return Convert.ToDouble(dimens) - sum;
+                return dimens - sum;
         }
     }
 }
