@@ -24,7 +24,7 @@ namespace WPF_Tren {
         private State director;
 
         //The object for sending control commands to ZALLENIX
-        private Comand sendering;
+        private Comand command;
 
         //The object for tarir
         Tarirovka tarir;
@@ -300,7 +300,7 @@ namespace WPF_Tren {
                             director.prevPouring = 0;
                             // The sensors-off frame is sent now, because StartPortion replaces the
                             // pending command.
-                            SendMes(sendering.TakeMessage());
+                            SendMes(command.TakeMessage());
                             StartPortion(director.dose, Convert.ToByte(adresBox.Text));
                         }
                     }
@@ -349,14 +349,14 @@ namespace WPF_Tren {
             }
 
             //The status request
-            if(sendering.isFlagComplete)
+            if(command.isFlagComplete)
                 StatusPortion(Convert.ToByte(adresBox.Text));
 
 
             //Sending commands
-            SendMes(sendering.TakeMessage()); 
+            SendMes(command.TakeMessage()); 
 
-            sendering.isFlagComplete = true;
+            command.isFlagComplete = true;
             // The link lamp turns green only if a reply arrives between two ticks.
             director.isAnswered = false;
         }
@@ -423,8 +423,8 @@ namespace WPF_Tren {
             byte crc = CRC.CRC8(array, array.Length);
             array[6] = crc;
 
-            sendering = new Comand();
-            sendering.CreateCommand(array.Length, array);
+            command = new Comand();
+            command.CreateCommand(array.Length, array);
 
         }
 
@@ -440,8 +440,8 @@ namespace WPF_Tren {
             byte crc = CRC.CRC8(array, array.Length);
             array[3] = crc;
 
-            sendering = new Comand();
-            sendering.CreateCommand(array.Length, array);
+            command = new Comand();
+            command.CreateCommand(array.Length, array);
         }
 
         //Continuing the paused pouring
@@ -456,8 +456,8 @@ namespace WPF_Tren {
             byte crc = CRC.CRC8(array, array.Length);
             array[3] = crc;
 
-            sendering = new Comand();
-            sendering.CreateCommand(array.Length, array);
+            command = new Comand();
+            command.CreateCommand(array.Length, array);
         }
 
         //Stop pouring all
@@ -472,8 +472,8 @@ namespace WPF_Tren {
             byte crc = CRC.CRC8(array, array.Length);
             array[3] = crc;
 
-            sendering = new Comand();
-            sendering.CreateCommand(array.Length, array);
+            command = new Comand();
+            command.CreateCommand(array.Length, array);
         }
 
         //A needcommand to check that everything is alright
@@ -488,8 +488,8 @@ namespace WPF_Tren {
             byte crc = CRC.CRC8(array, array.Length);
             array[3] = crc;
 
-            sendering = new Comand();
-            sendering.CreateCommand(array.Length, array);
+            command = new Comand();
+            command.CreateCommand(array.Length, array);
         }
 
         //Request for reading DUTs in a tarirovka
@@ -504,8 +504,8 @@ namespace WPF_Tren {
             byte crc = CRC.CRC8(array, array.Length);
             array[3] = crc;
 
-            sendering = new Comand();
-            sendering.CreateCommand(array.Length, array);
+            command = new Comand();
+            command.CreateCommand(array.Length, array);
         }
 
         //Switching LLSs on or off in a tarirovka
@@ -527,8 +527,8 @@ namespace WPF_Tren {
                 array[4] = crc;
             }
 
-            sendering = new Comand();
-            sendering.CreateCommand(array.Length, array);
+            command = new Comand();
+            command.CreateCommand(array.Length, array);
         }
 
 

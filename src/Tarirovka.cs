@@ -98,10 +98,10 @@ namespace WPF_Tren
         {
             // Rounds up: the number of full doses, plus one for any remainder. For example, dimens
             // 10 and dose 3 give floor 3, remainder 1, so 4 steps.
-            int size = Convert.ToInt32(Math.Floor(dimens / dose));
+            int steps = Convert.ToInt32(Math.Floor(dimens / dose));
             if (dimens % dose != 0)
-                size++;
-            return size;
+                steps++;
+            return steps;
         }
         
         // Метод вычисления масс сырья за один шаг налива
